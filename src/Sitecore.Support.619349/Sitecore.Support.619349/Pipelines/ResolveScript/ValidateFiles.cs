@@ -36,8 +36,6 @@ namespace Sitecore.Resources.Pipelines.ResolveScript
         return;
       }
 
-      args.AbortPipeline();
-
       UrlString url = new UrlString(args.FileName);
 
       string files = System.Web.HttpUtility.UrlDecode(url["f"]) ?? string.Empty;
