@@ -38,7 +38,7 @@ namespace Sitecore.Resources.Pipelines.ResolveScript
 
       UrlString url = new UrlString(args.FileName);
 
-      string files = System.Web.HttpUtility.UrlDecode(url["f"]) ?? string.Empty;
+      string files = HttpUtility.UrlDecode(url["f"]) ?? string.Empty;
 
       foreach (string file in files.Split(new[] { ',' }))
       {
