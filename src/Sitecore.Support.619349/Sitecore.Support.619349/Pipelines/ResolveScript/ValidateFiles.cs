@@ -87,8 +87,7 @@ namespace Sitecore.Resources.Pipelines.ResolveScript
           return;
         }
 
-        string[] exts = extensions.Split(new[] { ',' });
-        foreach (string ext in exts)
+        foreach (string ext in extensions.Split(new[] { ',' }))
         {
           this.Extensions.Add("." + ext.Trim());
         }
