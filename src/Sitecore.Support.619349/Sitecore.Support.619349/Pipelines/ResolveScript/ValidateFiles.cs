@@ -64,9 +64,9 @@ namespace Sitecore.Resources.Pipelines.ResolveScript
 
         var pathMatches = AllowedFiles
             .FindAll(af => physicalFileName.StartsWith(af.Folder, StringComparison.InvariantCultureIgnoreCase));
-        var extentionMatches = pathMatches.Any(af => af.Extensions.Count == 0 || af.Extensions.Exists(physicalFileName.EndsWith));
+        var extensionMatches = pathMatches.Any(af => af.Extensions.Count == 0 || af.Extensions.Exists(physicalFileName.EndsWith));
 
-        if (!extentionMatches)
+        if (!extensionMatches)
         {
           args.AbortPipeline();
         }
